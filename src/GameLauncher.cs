@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,9 +11,9 @@ using SharpCompress.Common;
 
 public class GameLauncher
 {
-    private static readonly string archiveUrl = "https://downloads.example/882A.rar";
-    private static readonly string githubDllUrl = "https://files.example/launcher/Assembly-CSharp.dll";
-    private static readonly string launcherUrl = "https://files.example/launcher/GameLauncher.exe";
+    private static readonly string archiveUrl = ConfigurationManager.AppSettings["archiveUrl"];
+    private static readonly string githubDllUrl = ConfigurationManager.AppSettings["githubDllUrl"];
+    private static readonly string launcherUrl = ConfigurationManager.AppSettings["launcherUrl"];
     private static readonly string expectedDllHash = "cfaf1758-0e61-491b-8720-93a967957b39";
 
     private static readonly string gameFolderName = "882";
@@ -104,7 +105,7 @@ public class GameLauncher
 
     private static void CheckForLauncherUpdate()
     {
-        string launcherPath = Process.GetCurrentProcess().MainModule.FileName;
+        string launcherPath = System.Reflection.Assembly.GetEntryAssembly().Location;
         string newLauncherPath = launcherPath + ".new";
 
         // Скачиваем новую версию
