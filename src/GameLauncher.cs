@@ -18,7 +18,7 @@ public class GameLauncher
 
     private static readonly string gameFolderName = "882";
     private static readonly string gameExeName = "SurvivalPN.exe";
-    private static readonly string dllRelativePath = @"SurvivalPN_Data\Managed\Assembly-CSharp.dll";
+    private static readonly string dllRelativePath = Path.Combine("SurvivalPN_Data", "Managed", "Assembly-CSharp.dll");
     private static readonly string launcherFileName = "GameLauncher.exe";
 
     public static void Main()
