@@ -74,7 +74,8 @@ public class GameLauncher
             {
                 if (!entry.IsDirectory)
                 {
-                    string destination = Path.Combine(basePath, entry.Key);
+                    string destination = Path.GetFullPath(Path.Combine(basePath, entry.Key));
+                    if (!destination.StartsWith(Path.GetFullPath(basePath) + Path.DirectorySeparatorChar, StringComparison.Ordinal)) continue;
                     Directory.CreateDirectory(Path.GetDirectoryName(destination));
                     entry.WriteToFile(destination, new ExtractionOptions { ExtractFullPath = true, Overwrite = true });
                 }
