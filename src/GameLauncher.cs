@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using SharpCompress.Archives;
 using SharpCompress.Archives.Rar;
@@ -106,7 +107,7 @@ public class GameLauncher
 
     private static void CheckForLauncherUpdate()
     {
-        string launcherPath = System.Reflection.Assembly.GetEntryAssembly().Location;
+        string launcherPath = Assembly.GetEntryAssembly().Location;
         string newLauncherPath = launcherPath + ".new";
 
         // Скачиваем новую версию
